@@ -3,8 +3,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 using Office = Microsoft.Office.Core;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
-using Microsoft.Office.Tools.Excel.Extensions;
 
 namespace BrataNex
 {

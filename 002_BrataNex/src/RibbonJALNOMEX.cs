@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Office.Core;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Office.Interop.Excel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -206,11 +205,10 @@ namespace BrataNex
                         }
                     }
                     if (mustMoveAxisDE) {
-                        // Puts the data field last on its new axis, using the field count of the
-                        // axis opposite the old orientation. The DataPivotField orientation was
-                        // already flipped above.
+                        // Puts the data field last on its new axis, using the field count of that
+                        // axis. The DataPivotField orientation was already flipped above.
                         axisDE.Position = pivotTable.DataPivotField.Orientation == XlPivotFieldOrientation.xlRowField ?
-                            ((PivotFields)pivotTable.ColumnFields(Missing.Value)).Count : ((PivotFields)pivotTable.RowFields(Missing.Value)).Count;
+                            ((PivotFields)pivotTable.RowFields(Missing.Value)).Count : ((PivotFields)pivotTable.ColumnFields(Missing.Value)).Count;
                     }
                 }
             } catch (Exception e) {

@@ -1,0 +1,35 @@
+namespace BrataNex.Properties {
+    
+    
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        internal Resources() {
+        }
+        
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("BrataNex.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+        
+        internal static global::System.Drawing.Bitmap refresh {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("refresh")));
+            }
+        }
+        
+        internal static global::System.Drawing.Bitmap refresh_all {
+            get {
+                return ((global::System.Drawing.Bitmap)(ResourceManager.GetObject("refresh_all")));
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace BrataNex
+{
+    internal sealed class ThisRibbonCollection
+    {
+    }
+}
