@@ -87,16 +87,20 @@ namespace BrataNex
 
             bool displayAlertsOld=app.DisplayAlerts;
             // Alerts are turned off so the format-loss and overwrite prompts do not block SaveAs;
-            // the old value is put back afterwards. If SaveAs throws, the restore is skipped.
+            // the old value is put back afterwards, even if SaveAs throws.
             app.DisplayAlerts=false;
-            // xlExcel8 is the 97-2003 .xls format, which matches the dialog filter.
-            app.ActiveWorkbook.SaveAs(fileName, oldSaveFormat ? XlFileFormat.xlExcel8 : Type.Missing, Type.Missing, 
-                Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing,
-                Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-            app.DisplayAlerts = displayAlertsOld;
+            try {
+                // xlExcel8 is the 97-2003 .xls format, which matches the dialog filter.
+                app.ActiveWorkbook.SaveAs(fileName, oldSaveFormat ? XlFileFormat.xlExcel8 : Type.Missing, Type.Missing, 
+                    Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing,
+                    Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            } finally {
+                app.DisplayAlerts = displayAlertsOld;
+            }
 
             MessageBox.Show("L'export de votre fichier sans cube s'est terminé correctement");
         }
+            saveFileDialog1.Dispose();
         }
         
 
@@ -275,19 +279,20 @@ namespace BrataNex
             Microsoft.Office.Interop.Excel.Application app =
                         Globals.ThisAddIn.Application;
 
+            // The flag is saved, cleared during the built-in refresh, and then put back, even if
+            // Execute throws.
+            bool etat = getAxeSlicersState(app);
             try {
-                // The flag is saved, cleared during the built-in refresh, and then put back. If
-                // Execute throws, the flag stays "non".
-                bool etat = getAxeSlicersState(app);
                 modeAxeSlicers(app, false);
                 // FindControl returns null when the id is not found, so Execute then throws and
                 // the error is only logged.
                 app.CommandBars.FindControl(MsoControlType.msoControlButton, idRefreshDataAll, Type.Missing, Type.Missing).Execute();
-                modeAxeSlicers(app, etat);
 
                 
             } catch (System.Exception e) {
                 System.Console.Out.WriteLine(e.Message);
+            } finally {
+                modeAxeSlicers(app, etat);
             }
         }
 
@@ -298,14 +303,15 @@ namespace BrataNex
             Microsoft.Office.Interop.Excel.Application app =
                         Globals.ThisAddIn.Application;
 
+            bool etat = getAxeSlicersState(app);
             try {
-                bool etat = getAxeSlicersState(app);
                 modeAxeSlicers(app, false);
                 app.CommandBars.FindControl(MsoControlType.msoControlButton, idRefreshData, Type.Missing, Type.Missing).Execute();
-                modeAxeSlicers(app, etat);
 
             } catch (System.Exception e) {
                 System.Console.Out.WriteLine(e.Message);
+            } finally {
+                modeAxeSlicers(app, etat);
             }
 
 

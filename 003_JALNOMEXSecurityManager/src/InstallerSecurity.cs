@@ -55,8 +55,10 @@ namespace JALNOMEXSecurityManager
                     }
                     // OpenSubKey returns null for a missing key, and for a type other than 0 or 1
                     // it opens the root itself, so the next line throws and the path stays "".
-                    rk = rk.OpenSubKey(RegComplement);
-                    Path = rk.GetValue("Manifest").ToString().Split('|')[0];
+                    using (rk = rk.OpenSubKey(RegComplement))
+                    {
+                        Path = rk.GetValue("Manifest").ToString().Split('|')[0];
+                    }
 
                 }
             catch (Exception ex)

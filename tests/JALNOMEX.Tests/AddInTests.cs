@@ -56,10 +56,11 @@ namespace JALNOMEX.Tests
             return Enumerable.Range(1, pivotFields.Count).Select(i => ((PivotField)pivotFields.Item(i)).Caption).ToArray();
         }
 
-        /// <summary>Waits, as a user would, for the window with that name, points at x, y in it, then does what follows.</summary>
+        /// <summary>Waits, as a user would, for the window with that name, points at x, y in it, then does what follows.
+        /// The search starts again when a window closes under it.</summary>
         static Process answer(string window, int x, int y, string then)
         {
-            return Process.Start("bash", "-c \"xdotool search --sync --onlyvisible --name '" + window + "' sleep 0.5 mousemove --window %1 " + x + " " + y + " && " + then + "\"");
+            return Process.Start("bash", "-c \"until xdotool search --sync --onlyvisible --name '" + window + "' sleep 0.5 mousemove --window %1 " + x + " " + y + "; do sleep 0.2; done && " + then + "\"");
         }
 
         static void answered(Process user)
@@ -154,6 +155,13 @@ namespace JALNOMEX.Tests
             ribbon.exportEmptyCube(new Control());
             answered(user);
             Assert.Equal(2, app.ActiveWorkbook.Connections.Count);
+
+            // A folder that does not exist makes SaveAs fail; Excel's alerts still come back on.
+            open(new[] { "Année" }, new[] { "Valeurs" });
+            user = answer("Export sans cube", 100, 10, "xdotool type --delay 20 '" + Path.Combine(file + ".absent", "export.xls") + "' && sleep 0.5 && xdotool key Return");
+            Assert.ThrowsAny<IOException>(() => ribbon.exportEmptyCube(new Control()));
+            answered(user);
+            Assert.True(app.DisplayAlerts);
         }
 
         [Fact]
@@ -167,21 +175,22 @@ namespace JALNOMEX.Tests
         }
 
         [Fact]
-        public void theWaitWindowOpensAndItsBarAdvances()
+        public void theWaitWindowsBarAdvancesUntilTheUserClosesIt()
         {
-            new Thread(() => new Doit().loop()) { IsBackground = true }.Start();
-            ProgressBar bar = null;
-            while (bar == null)
+            Thread loop = new Thread(() => new Doit().loop()) { IsBackground = true };
+            loop.Start();
+            Form wait = null;
+            while (wait == null)
             {
                 Thread.Sleep(100);
-                bar = System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(form => form.Text == "Wait" && form.Visible)
-                    .Select(form => form.Controls[0]).OfType<ProgressBar>().FirstOrDefault();
+                wait = System.Windows.Forms.Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == "Wait" && form.Visible);
             }
+            ProgressBar bar = (ProgressBar)wait.Controls[0];
             int before = bar.Value;
             Thread.Sleep(500);
             Assert.True(bar.Value > before);
-            // Lowering the maximum lets the loop end.
-            bar.Maximum = 0;
+            wait.BeginInvoke(new System.Action(wait.Close));
+            Assert.True(loop.Join(5000), "la fenêtre d'attente ne se ferme pas");
         }
     }
 }

@@ -30,13 +30,15 @@ namespace JALNOMEXExcelUpdater
                     foreach (RegistryView viewcurrent in views)
                     {
                         string regexp = ExcelRegexp.Replace("#VERSION#", version);
-                        RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, viewcurrent);
-                        RegistryKey subKey = baseKey.OpenSubKey(regexp);
-                        // The Contains check keeps a version found under both views from being
-                        // added twice.
-                        if (subKey != null && !versionsElected.Contains(version))
+                        using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, viewcurrent))
+                        using (RegistryKey subKey = baseKey.OpenSubKey(regexp))
                         {
-                            versionsElected.Add(version);
+                            // The Contains check keeps a version found under both views from being
+                            // added twice.
+                            if (subKey != null && !versionsElected.Contains(version))
+                            {
+                                versionsElected.Add(version);
+                            }
                         }
                     }
                 }

@@ -4,7 +4,7 @@ namespace BrataNex.Gui
     {
 
         /// <summary>
-        /// Shows the Wait form, runs its whole loop, and hides it. The form is never disposed.
+        /// Shows the Wait form, runs its whole loop, then hides and disposes it.
         /// </summary>
         public void loop()
         {
@@ -13,6 +13,7 @@ namespace BrataNex.Gui
             w.Show();
             w.loop();
             w.Hide();
+            w.Dispose();
         }
 
     

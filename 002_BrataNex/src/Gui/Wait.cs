@@ -53,21 +53,23 @@ namespace BrataNex.Gui
             InitializeComponent();
             progressBar1.Minimum = 0;
             // With a maximum of one billion, loop() sets and repaints the bar that many times on
-            // the calling thread, so the UI blocks for the whole run.
+            // the calling thread; it handles the window's messages at each step, so the run ends
+            // when the user closes the window.
             progressBar1.Maximum = 1000000000;
 
         }
         /// <summary>
         /// Steps the bar from 0 up to Maximum − 1 and forces a repaint at each step. It runs
-        /// synchronously and gives no way to cancel.
+        /// synchronously, until the end or until the window is closed.
         /// </summary>
         public void loop()
         {
 
-            for (int j = 0; j < progressBar1.Maximum; j++)
+            for (int j = 0; j < progressBar1.Maximum && Visible; j++)
             {
                 progressBar1.Value = j;
                 progressBar1.Refresh();
+                Application.DoEvents();
             }
              
             
