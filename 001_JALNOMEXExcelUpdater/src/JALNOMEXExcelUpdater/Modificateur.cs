@@ -127,7 +127,7 @@ namespace JALNOMEXExcelUpdater
             XElement groupApplication = null;
             if (modeOffice == 0)
             {
-                groupApplication = createGroup(false, string.Concat(randomId()));
+                groupApplication = createGroup(false, randomId().ToString());
                 groupApplication.SetAttributeValue("label", "Paramétrer");
                 groupApplication.Add(createControlIdQ("MSPowerPivot:btnDataModel"));
             }
@@ -141,7 +141,7 @@ namespace JALNOMEXExcelUpdater
 
             if (modeOffice == 0)
             {
-                XElement groupInsert = createGroup(false, string.Concat(randomId()));
+                XElement groupInsert = createGroup(false, randomId().ToString());
                 groupInsert.SetAttributeValue("label", "Insérer");
                 // This overwrites the id just given by createGroup with a second random number.
                 groupInsert.SetAttributeValue("id", randomId());
@@ -156,7 +156,7 @@ namespace JALNOMEXExcelUpdater
             }
             else if (modeOffice == 1)
             {
-                XElement groupInsert = createGroup(false, string.Concat(randomId()));
+                XElement groupInsert = createGroup(false, randomId().ToString());
                 groupInsert.SetAttributeValue("label", "Insérer");
                 groupInsert.SetAttributeValue("id", randomId());
                 // insertAfterQ anchors this group right after the PowerPivot application group in
@@ -343,7 +343,7 @@ namespace JALNOMEXExcelUpdater
 
                 // Previous product tabs are found by their label; the query is re-evaluated on
                 // each pass, so the loop ends once none remain.
-                IEnumerable<XElement> productTabs = file.Descendants().Where(searched => (string)searched.Attribute("label") == "Sage Edition Pilotée");
+                IEnumerable<XElement> productTabs = file.Descendants().Where(searched => (string)searched.Attribute("label") == nameProduct);
                 while (productTabs.Count() > 0)
                 {
                     productTabs.First().Remove();
@@ -368,7 +368,7 @@ namespace JALNOMEXExcelUpdater
             {
                 ribbonTabs.Remove();
             }
-            IEnumerable<XElement> productTabs = file.Descendants().Where(searched => (string)searched.Attribute("label") == "Sage Edition Pilotée");
+            IEnumerable<XElement> productTabs = file.Descendants().Where(searched => (string)searched.Attribute("label") == nameProduct);
             if (productTabs.Count() > 0)
             {
                 productTabs.Remove();

@@ -11,7 +11,7 @@ namespace JALNOMEXExcelUpdater
         /// The #VERSION# token is replaced by each requested version string, for example "14.0"
         /// gives SOFTWARE\Microsoft\Office\14.0\Excel\InstallRoot.
         /// </summary>
-        private static string ExcelRegexp = @"SOFTWARE\Microsoft\Office\#VERSION#\Excel\InstallRoot";
+        private static string ExcelInstallRootKey = @"SOFTWARE\Microsoft\Office\#VERSION#\Excel\InstallRoot";
         /// <summary>
         /// Returns the requested versions whose Excel InstallRoot key exists, in input order and
         /// without duplicates; null or empty input gives an empty list.
@@ -29,9 +29,9 @@ namespace JALNOMEXExcelUpdater
                     RegistryView[] views = new RegistryView[] { RegistryView.Registry32, RegistryView.Registry64 };
                     foreach (RegistryView viewcurrent in views)
                     {
-                        string regexp = ExcelRegexp.Replace("#VERSION#", version);
+                        string keyPath = ExcelInstallRootKey.Replace("#VERSION#", version);
                         using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, viewcurrent))
-                        using (RegistryKey subKey = baseKey.OpenSubKey(regexp))
+                        using (RegistryKey subKey = baseKey.OpenSubKey(keyPath))
                         {
                             // The Contains check keeps a version found under both views from being
                             // added twice.
