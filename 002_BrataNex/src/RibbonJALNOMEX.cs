@@ -123,32 +123,32 @@ namespace BrataNex
                 System.Console.Out.WriteLine(cE.Message);
                 return;
             }
-            PivotFields allRowPivotFields = (PivotFields)pivotTable.RowFields(Missing.Value);
+            PivotFields axisPivotFields = (PivotFields)pivotTable.RowFields(Missing.Value);
             int arrayDestination = -1;
-            int nbItemList = allRowPivotFields.Count;
+            int nbItemList = axisPivotFields.Count;
             List<String> columnDestination = new List<String>();
             List<String> rowDestination = new List<String>();
             List<String> slicerDestination = new List<String>();
 
             // Recuperation de la position de l'axe de distribution
-            PivotField axisDE = null;
-            bool mustMoveAxisDE = false;
+            PivotField dataField = null;
+            bool mustMoveDataField = false;
             for (int i = 1; i <= nbItemList; i++) {
-                PivotField aF = (PivotField)allRowPivotFields.Item(i);
+                PivotField pivotField = (PivotField)axisPivotFields.Item(i);
                 // The captions are compared in both French and English, so the data field is found
                 // in either Excel language.
-                if (!aF.Caption.Equals("Valeurs") && !aF.Caption.Equals("Values")) {
+                if (!pivotField.Caption.Equals("Valeurs") && !pivotField.Caption.Equals("Values")) {
                     // This flag only records that at least one real field exists on either axis.
                     // The second loop reuses it with value 1, and any value of zero or more runs
                     // the move.
                     arrayDestination = 0;
                     // Names are stored by cube field because, for OLAP pivots, orientation is set
                     // through CubeFields and not through PivotFields.
-                    columnDestination.Add(aF.CubeField.Name);
+                    columnDestination.Add(pivotField.CubeField.Name);
                 } else {
-                    if (aF.Caption.Equals("Valeurs") || aF.Caption.Equals("Values")) {
-                        axisDE = aF;
-                        mustMoveAxisDE = true;
+                    if (pivotField.Caption.Equals("Valeurs") || pivotField.Caption.Equals("Values")) {
+                        dataField = pivotField;
+                        mustMoveDataField = true;
                     }
                 }
             }
@@ -156,20 +156,20 @@ namespace BrataNex
 
             // The same variable is reused for the column axis. Row fields have already gone into
             // columnDestination, and column fields go into rowDestination.
-            allRowPivotFields = (PivotFields)pivotTable.ColumnFields(Missing.Value);
-            nbItemList = allRowPivotFields.Count;
+            axisPivotFields = (PivotFields)pivotTable.ColumnFields(Missing.Value);
+            nbItemList = axisPivotFields.Count;
 
             for (int i = 1; i <= nbItemList; i++)
 
             {
-                PivotField aF = (PivotField)allRowPivotFields.Item(i);
-                if (!aF.Caption.Equals("Valeurs") && !aF.Caption.Equals("Values")) {
+                PivotField pivotField = (PivotField)axisPivotFields.Item(i);
+                if (!pivotField.Caption.Equals("Valeurs") && !pivotField.Caption.Equals("Values")) {
                     arrayDestination = 1;
-                    rowDestination.Add(aF.CubeField.Name);
+                    rowDestination.Add(pivotField.CubeField.Name);
                 } else {
-                    if (aF.Caption.Equals("Valeurs") || aF.Caption.Equals("Values")) {
-                        axisDE = aF;
-                        mustMoveAxisDE = true;
+                    if (pivotField.Caption.Equals("Valeurs") || pivotField.Caption.Equals("Values")) {
+                        dataField = pivotField;
+                        mustMoveDataField = true;
                     }
                 }
 
@@ -178,7 +178,7 @@ namespace BrataNex
 
             try {
 
-                if (mustMoveAxisDE) {
+                if (mustMoveDataField) {
                     // The data field is flipped first, before the other fields move, so it has its
                     // new axis when its position is set below. A failure here is only logged, and
                     // the swap still goes on.
@@ -192,26 +192,26 @@ namespace BrataNex
 
             try {
                 if (arrayDestination >= 0) {
-                    foreach (String pivotFN in rowDestination) {
+                    foreach (String fieldName in rowDestination) {
                         // A linear search by name over the cube fields. The count is read again
                         // each time, and every match is moved.
                         for (int i = 1; i <= pivotTable.CubeFields.Count; i++) {
-                            if (pivotTable.CubeFields[i].Name.Equals(pivotFN)) {
+                            if (pivotTable.CubeFields[i].Name.Equals(fieldName)) {
                                 pivotTable.CubeFields[i].Orientation = XlPivotFieldOrientation.xlRowField;
                             }
                         }
                     }
-                    foreach (String pivotFN in columnDestination) {
+                    foreach (String fieldName in columnDestination) {
                         for (int i = 1; i <= pivotTable.CubeFields.Count; i++) {
-                            if (pivotTable.CubeFields[i].Name.Equals(pivotFN)) {
+                            if (pivotTable.CubeFields[i].Name.Equals(fieldName)) {
                                 pivotTable.CubeFields[i].Orientation = XlPivotFieldOrientation.xlColumnField;
                             }
                         }
                     }
-                    if (mustMoveAxisDE) {
+                    if (mustMoveDataField) {
                         // Puts the data field last on its new axis, using the field count of that
                         // axis. The DataPivotField orientation was already flipped above.
-                        axisDE.Position = pivotTable.DataPivotField.Orientation == XlPivotFieldOrientation.xlRowField ?
+                        dataField.Position = pivotTable.DataPivotField.Orientation == XlPivotFieldOrientation.xlRowField ?
                             ((PivotFields)pivotTable.RowFields(Missing.Value)).Count : ((PivotFields)pivotTable.ColumnFields(Missing.Value)).Count;
                     }
                 }
